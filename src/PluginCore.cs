@@ -572,6 +572,7 @@ namespace SelveRio
             Core.CharacterFilter.Logoff += new EventHandler<LogoffEventArgs>(CharacterFilter_Logoff);
             Core.CharacterFilter.ChangeExperience += new EventHandler<ChangeExperienceEventArgs>(CharacterFilter_ChangeExperience);
             Core.CharacterFilter.SpellbookChange += new EventHandler<SpellbookEventArgs>(CharacterFilter_SpellbookChange);
+            Core.CharacterFilter.ChangePlayer += new EventHandler<ChangePlayerEventArgs>(CharacterFilter_ChangePlayer);
         }
         private void CharacterFilter_Login(object sender, LoginEventArgs e)
         {
@@ -667,6 +668,7 @@ namespace SelveRio
             Core.CharacterFilter.Logoff -= new EventHandler<LogoffEventArgs>(CharacterFilter_Logoff);
             Core.CharacterFilter.ChangeExperience -= new EventHandler<ChangeExperienceEventArgs>(CharacterFilter_ChangeExperience);
             Core.CharacterFilter.SpellbookChange -= new EventHandler<SpellbookEventArgs>(CharacterFilter_SpellbookChange);
+            Core.CharacterFilter.ChangePlayer -= new EventHandler<ChangePlayerEventArgs>(CharacterFilter_ChangePlayer);
         }
         #endregion
 
@@ -1589,9 +1591,8 @@ namespace SelveRio
             Boolean save = false;
             String msg = e.Text.Trim();
 
-            // The name-prefix check limits rare finds to the logged-in character. Another player's
-            // name that begins with this name would also pass.
-            if (msg.StartsWith(Core.CharacterFilter.Name) && rareRegex.IsMatch(msg))
+            // Only a rare found by the logged-in character counts: the finder must have its name.
+            if (rareRegex.IsMatch(msg) && Core.CharacterFilter.Name.Equals(rareRegex.Match(msg).Groups["who"].Value))
             {
                 saveCharacter(UnixTime.NOW, 0, 0);
                 save = true;
