@@ -1531,9 +1531,10 @@ namespace SelveRio
         private Boolean establishDatabaseConnection(Boolean reconnect) { return establishDatabaseConnection(true, false); }
         /// <summary>
         /// Opens the connection lazily on first use. createDb runs the schema check before opening,
-        /// and that check opens the connection itself through the no-argument overload. A Broken or
-        /// Closed connection is disposed. It is reopened once only when reconnect is true. On any
-        /// exception the connection is dropped, and the method returns false.
+        /// and that check opens the connection itself through the no-argument overload; that
+        /// connection is kept. A Broken or Closed connection is disposed. It is reopened once only
+        /// when reconnect is true. On any exception the connection is dropped, and the method
+        /// returns false.
         /// </summary>
         private Boolean establishDatabaseConnection(Boolean reconnect, Boolean createDb)
         {
@@ -1544,8 +1545,11 @@ namespace SelveRio
                     if (createDb) { createDatabaseIfNotExists(); }
                     // getDatabaseFileName returns null before a server is known, which leaves the
                     // data source empty.
-                    dbConnection = new SQLiteConnection("Data Source=" + getDatabaseFileName());
-                    dbConnection.Open();
+                    if (null == dbConnection)
+                    {
+                        dbConnection = new SQLiteConnection("Data Source=" + getDatabaseFileName());
+                        dbConnection.Open();
+                    }
                 }
 
                 if (ConnectionState.Broken == dbConnection.State || ConnectionState.Closed == dbConnection.State)
@@ -1569,7 +1573,7 @@ namespace SelveRio
         /// </summary>
         private void destroyDatabaseConnection()
         {
-            try { dbConnection.Dispose(); }
+            try { if (null != dbConnection) { dbConnection.Dispose(); } }
             finally { dbConnection = null; }
         }
         #endregion
