@@ -10,8 +10,7 @@ using Xunit;
 namespace SelveRio.Tests
 {
     /// <summary>
-    /// One test a job of the plugin, numbered as in DESIGN.md, each through PluginCore in the
-    /// stand-in host.
+    /// The plugin's work, each test through PluginCore in the stand-in host.
     /// </summary>
     public class PluginTests
     {
@@ -23,7 +22,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job01_startBuildsViewAndFolder_stopUnhooks()
+        public void startBuildsViewAndFolder_stopUnhooks()
         {
             using (Game g = new Game())
             {
@@ -45,7 +44,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job02_loginFillsPresetsSortedAndCreatesDatabase()
+        public void loginFillsPresetsSortedAndCreatesDatabase()
         {
             using (Game g = new Game())
             {
@@ -63,7 +62,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job02_loginMigratesVersion2AndKeepsCharacters()
+        public void loginMigratesVersion2AndKeepsCharacters()
         {
             using (Game g = new Game())
             {
@@ -98,7 +97,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job03_loginCompleteListsCharactersAndThisAccount()
+        public void loginCompleteListsCharactersAndThisAccount()
         {
             using (Game g = new Game())
             {
@@ -119,7 +118,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job04_jumpToMeDetectsThenShowsTheCharacter()
+        public void jumpToMeDetectsThenShowsTheCharacter()
         {
             using (Game g = new Game())
             {
@@ -165,7 +164,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job05_reloadAllReadsSettingsAndDetectsAgain()
+        public void reloadAllReadsSettingsAndDetectsAgain()
         {
             using (Game g = new Game())
             {
@@ -183,7 +182,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job06_typedAndPresetTiesAreSavedForTheSelectedCharacter()
+        public void typedAndPresetTiesAreSavedForTheSelectedCharacter()
         {
             using (Game g = new Game())
             {
@@ -207,7 +206,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job07_recallAndQuestBoxesAreSaved()
+        public void recallAndQuestBoxesAreSaved()
         {
             using (Game g = new Game())
             {
@@ -228,7 +227,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job08_pickedAugmentationWritesHelpToTheChosenWindow()
+        public void pickedAugmentationWritesHelpToTheChosenWindow()
         {
             using (Game g = new Game())
             {
@@ -253,7 +252,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job09_tieSearchListsMatchesOfAllCharacters()
+        public void tieSearchListsMatchesOfAllCharacters()
         {
             using (Game g = new Game())
             {
@@ -278,7 +277,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job10_accountNicknameShowsAfterReload()
+        public void accountNicknameShowsAfterReload()
         {
             using (Game g = new Game())
             {
@@ -291,7 +290,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job11_learnedRecallNewAugmentationAndLevelUpArePickedUp()
+        public void learnedRecallNewAugmentationAndLevelUpArePickedUp()
         {
             using (Game g = new Game())
             {
@@ -317,7 +316,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job12_chatSetsRareStipendAndColosseumFlags()
+        public void chatSetsRareStipendAndColosseumFlags()
         {
             using (Game g = new Game())
             {
@@ -342,7 +341,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job13_fnAugsIsEatenAndDetects()
+        public void fnAugsIsEatenAndDetects()
         {
             using (Game g = new Game())
             {
@@ -357,7 +356,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job14_logoffSavesSortedPresetsAndTheCharacter()
+        public void logoffSavesSortedPresetsAndTheCharacter()
         {
             using (Game g = new Game())
             {
@@ -377,7 +376,7 @@ namespace SelveRio.Tests
         }
 
         [Fact]
-        public void job15_databaseThatCannotBeOpenedIsLoggedAndReported()
+        public void databaseThatCannotBeOpenedIsLoggedAndReported()
         {
             using (Game g = new Game())
             {
