@@ -1284,9 +1284,9 @@ namespace SelveRio
         {
             Character c = getCurrentCharacter();
             // The order is last to first, so each implied value flows on down the chain.
-            KillagurgFlag = KillagurgFlag ? true : DemonSwarmMatronFlag;
-            AzaxisFlag = AzaxisFlag ? true : KillagurgFlag;
-            StoneFistsFlag = StoneFistsFlag ? true : AzaxisFlag;
+            KillagurgFlag = KillagurgFlag || DemonSwarmMatronFlag;
+            AzaxisFlag = AzaxisFlag || KillagurgFlag;
+            StoneFistsFlag = StoneFistsFlag || AzaxisFlag;
 
             saveQuest(c, "DemonSwarmMatronFlag", DemonSwarmMatronFlag ? 1 : 0);
             saveQuest(c, "KillagurgFlag", KillagurgFlag ? 1 : 0);
